@@ -69,7 +69,7 @@ namespace PhotoCopyShrink
         public FO_Func wFunc;
         public String pFrom;
         public String pTo;
-        public FILEOP_FLAGS fFlags = new FILEOP_FLAGS();
+        public FILEOP_FLAGS fFlags;
 
         public void Execute()
         {
