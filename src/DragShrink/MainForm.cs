@@ -34,8 +34,15 @@ namespace PhotoCopyShrink
             FlowLayoutPanel panel = new FlowLayoutPanel();
             panel.FlowDirection = FlowDirection.TopDown;
             panel.Dock = DockStyle.Fill;
-            panel.Controls.AddRange(new Control[] { new Label() { Text = "Watch folder:", AutoSize = true }, watchPathBox, subdirectoriesBox,
-                new Label() { Text = "Width:", AutoSize = true }, widthBox, new Label() { Text = "Quality:", AutoSize = true }, qualityBox, startButton, statusLabel });
+            panel.Controls.Add(NewLabel("Watch folder:"));
+            panel.Controls.Add(watchPathBox);
+            panel.Controls.Add(subdirectoriesBox);
+            panel.Controls.Add(NewLabel("Width:"));
+            panel.Controls.Add(widthBox);
+            panel.Controls.Add(NewLabel("Quality:"));
+            panel.Controls.Add(qualityBox);
+            panel.Controls.Add(startButton);
+            panel.Controls.Add(statusLabel);
             Controls.Add(panel);
 
             watchPathBox.DataBindings.Add("Text", model, "WatchPath", false, DataSourceUpdateMode.OnPropertyChanged);
@@ -56,9 +63,21 @@ namespace PhotoCopyShrink
 
         #endregion
 
+        #region private stuff
+
+        private static Label NewLabel(String text)
+        {
+            Label label = new Label();
+            label.Text = text;
+            label.AutoSize = true;
+            return label;
+        }
+
         private void ShowCounts()
         {
             statusLabel.Text = found + " found, " + finished + " shrunk";
         }
+
+        #endregion
     }
 }
